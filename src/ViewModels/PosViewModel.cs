@@ -284,7 +284,7 @@ public partial class PosViewModel : ObservableObject
             decimal netAfter = item.LineSubTotal - itemInvDisc;
 
             // Lines whose category is not Standard add no tax but still count in the totals.
-            if (item.TaxCategory != ZatcaTaxCategory.Standard) continue;
+            if (item.TaxCategory != TaxCategory.Standard) continue;
 
             if (CartLineItem.PricesIncludeTax)
             {
@@ -535,7 +535,7 @@ public partial class PosViewModel : ObservableObject
             decimal chargeableAmount = item.LineSubTotal - itemInvDiscShare;
 
             decimal itemTax = 0;
-            if (item.TaxCategory == ZatcaTaxCategory.Standard)
+            if (item.TaxCategory == TaxCategory.Standard)
             {
                 if (CartLineItem.PricesIncludeTax)
                 {

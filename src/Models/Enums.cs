@@ -1,0 +1,68 @@
+namespace POS.Desktop.Models;
+
+public enum InvoiceStatus
+{
+    Completed,
+    Posted = Completed,
+    OnHold,
+    Voided,
+    Refunded,
+}
+
+public enum EInvoiceStatus
+{
+    NotRequired,
+    Pending,
+    Submitted,
+    Rejected,
+}
+
+public enum EInvoiceQueueStatus
+{
+    Queued,
+    Sent,
+    Failed,
+}
+
+public enum EInvoiceEnvironment
+{
+    Simulation,
+    Sandbox = Simulation,
+    Production,
+}
+
+public enum CashSessionStatus
+{
+    Open,
+    Closed,
+}
+
+public enum StockMovementType
+{
+    Sale,
+    Purchase,
+    Return,
+}
+
+public enum SupplierPaymentStatus
+{
+    Unpaid,
+    PartiallyPaid,
+    Partial = PartiallyPaid,
+    Paid,
+}
+
+public enum PurchaseOrderStatus
+{
+    Received,
+}
+
+/// <summary>
+/// تصنيف الضريبة للصنف: القياسي تُحتسب عليه الضريبة، والخاضع للنسبة صفر والمعفى لا.
+/// </summary>
+public enum TaxCategory
+{
+    Standard,
+    ZeroRated,
+    Exempt,
+}

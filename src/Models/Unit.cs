@@ -1,0 +1,7 @@
+namespace POS.Desktop.Models;
+
+public class Unit
+{
+    public string Id { get; set; } = Guid.NewGuid().ToString();
+    public string Name { get; set; } = string.Empty;
+}

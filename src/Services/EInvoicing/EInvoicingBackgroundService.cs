@@ -1,0 +1,7 @@
+namespace POS.Desktop.Services.EInvoicing
+{
+    public static class EInvoicingBackgroundService
+    {
+        public static Task TriggerProcessingAsync() => Task.CompletedTask;
+    }
+}
