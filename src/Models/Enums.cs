@@ -14,7 +14,6 @@ public enum EInvoiceStatus
     NotRequired,
     Pending,
     Submitted,
-    Rejected,
 }
 
 public enum EInvoiceQueueStatus
