@@ -1,0 +1,10 @@
+namespace POS.Desktop.Services.Licensing;
+
+public enum LicenseStatus
+{
+    NotActivated,
+    TrialActive,
+    TrialExpired,
+    Activated,
+    ActivatedExpired
+}
