@@ -92,8 +92,14 @@ public partial class PosViewModel : ObservableObject
         SeedSampleProductsIfEmpty();
         LoadProducts();
 
-        // Hooked after loading. From here on, adding or removing lines recalculates totals.
-        CartItems.CollectionChanged += (_, _) => RecalculateTotals();
+        // Hooked after loading. From here on, adding or removing lines, and editing a line in the
+        // cart's grid, recalculates totals.
+        CartItems.CollectionChanged += (_, e) =>
+        {
+            foreach (CartLineItem line in e.NewItems ?? Array.Empty<CartLineItem>())
+                line.PropertyChanged += (_, _) => RecalculateTotals();
+            RecalculateTotals();
+        };
     }
 
     public void LoadProducts()

@@ -144,14 +144,16 @@ public class SaleTests : DbTest
         var pos = CartWithDiscounts(user, session);
         pos.QuickCashCheckoutCommand.Execute(null);
         pos.AddToCartCommand.Execute(pos.Products.Single(p => p.Name == "B"));
+        pos.CartItems[0].Quantity = 2m; // edited in the cart's grid
+        Assert.Equal(11.6m, pos.TotalAmount);
         pos.QuickCashCheckoutCommand.Execute(null);
 
         Assert.True(pos.LastSaleWasQuickCash);
         using var db = new AppDbContext();
         var second = db.Invoices.Include(i => i.Payments).ThenInclude(p => p.PaymentMethod).Single(i => i.QueueNumber == 2);
         Assert.Equal($"INV-{DateTime.Now.Year}-00002", second.InvoiceNumber);
-        Assert.Equal(5.8m, second.Payments.Single(p => p.PaymentMethod.Name == "Cash").Amount);
-        Assert.Equal(new[] { 3m, 3m }, db.Inventory.AsEnumerable().Select(i => i.QuantityOnHand));
+        Assert.Equal(11.6m, second.Payments.Single(p => p.PaymentMethod.Name == "Cash").Amount);
+        Assert.Equal(new[] { 3m, 2m }, db.Inventory.AsEnumerable().Select(i => i.QuantityOnHand));
     }
 
     [Fact]
