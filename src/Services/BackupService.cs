@@ -24,6 +24,7 @@ namespace POS.Desktop.Services
                 // Run daily if we haven't already
                 if (!File.Exists(fullTargetBackupPath))
                 {
+                    Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
                     // With overwrite false, a file appearing after the check makes Copy throw, and
                     // the outer catch absorbs it.
                     File.Copy(sourceDbPath, fullTargetBackupPath, false);

@@ -105,8 +105,11 @@ public partial class CustomersViewModel : ObservableObject
             StatusMessage = $"تم تحديث \"{customer.Name}\" بنجاح";
         }
 
+        // NewCustomer clears StatusMessage, so the outcome text is restored after the form reset.
+        var message = StatusMessage;
         LoadCustomers();
         NewCustomer();
+        StatusMessage = message;
     }
 
     [RelayCommand]

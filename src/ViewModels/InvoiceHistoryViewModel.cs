@@ -170,7 +170,8 @@ public partial class InvoiceHistoryViewModel : ObservableObject
         // One SaveChanges writes the stock, movements, status and audit entry together.
         _db.SaveChanges();
 
-        StatusMessage = $"تم إلغاء الفاتورة رقم {invoice.InvoiceNumber} بنجاح، وأُعيدت الكميات للمخزون";
+        // The search clears the selection and with it the message, so the message is set after it.
         SearchInvoices();
+        StatusMessage = $"تم إلغاء الفاتورة رقم {invoice.InvoiceNumber} بنجاح، وأُعيدت الكميات للمخزون";
     }
 }

@@ -195,8 +195,11 @@ public partial class ProductsViewModel : ObservableObject
             StatusMessage = $"تم تحديث \"{product.Name}\" بنجاح";
         }
 
+        // NewProduct clears StatusMessage, so the outcome text is restored after the form reset.
+        var message = StatusMessage;
         LoadProducts();
         NewProduct();
+        StatusMessage = message;
     }
 
     [RelayCommand]

@@ -180,8 +180,10 @@ public partial class PurchaseOrderViewModel : ObservableObject
         }
 
         _db.PurchaseOrders.Add(po);
-        // One SaveChanges writes the order, its items, the cost updates, the stock changes and the
-        // movements together.
+        if (PaidNowAmount > 0)
+            _db.SupplierPayments.Add(new SupplierPayment { SupplierId = po.SupplierId, Amount = PaidNowAmount, UserId = _currentUser.Id });
+        // One SaveChanges writes the order, its items, the payment, the cost updates, the stock
+        // changes and the movements together.
         _db.SaveChanges();
 
         StatusMessage = $"تم حفظ أمر الشراء بنجاح - الإجمالي {TotalAmount:0.000} د.أ";

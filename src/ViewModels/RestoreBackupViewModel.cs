@@ -50,6 +50,7 @@ namespace POS.Desktop.ViewModels
             {
                 // حماية: نسخ احتياطي من الحالة الحالية قبل ما نستبدلها
                 var backupBeforeRestore = Path.Combine(AppDataPaths.BackupsFolder, $"before_restore_{DateTime.Now:yyyyMMdd_HHmmss}.db");
+                Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
                 // With no current database there is nothing to protect, so the restore goes ahead
                 // without a safety copy.
                 if (File.Exists(AppDataPaths.DatabasePath))

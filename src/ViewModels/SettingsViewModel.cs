@@ -237,14 +237,14 @@ public partial class SettingsViewModel : ObservableObject
                 AppDataPaths.BackupsFolder,
                 $"before_restore_{DateTime.Now:yyyyMMdd_HHmmss}.db");
 
+            Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
             // The safety copy is taken before the overwrite so the current database survives a bad
             // restore. Its name has no pos_database_ prefix, so LoadBackups never lists it.
             if (File.Exists(AppDataPaths.DatabasePath))
                 File.Copy(AppDataPaths.DatabasePath, safetyCopy, overwrite: true);
 
-            // Overwrites the live SQLite file in place while this view model's own context still
-            // holds it open; nothing reloads it, so the running app keeps stale state until a full
-            // restart, which RestoreCompleted and the status message signal.
+            // Overwrites the live SQLite file in place; nothing reloads it, so the running app keeps
+            // stale state until a full restart, which RestoreCompleted and the status message signal.
             File.Copy(SelectedBackup.FilePath, AppDataPaths.DatabasePath, overwrite: true);
 
             RestoreCompleted = true;

@@ -135,10 +135,12 @@ public partial class UsersViewModel : ObservableObject
             StatusMessage = $"تم تحديث \"{user.FullName}\" بنجاح";
         }
 
+        var message = StatusMessage;
         LoadUsers();
         // Reloads first, then clears the form and restores the default role, so the next save adds
-        // a new user.
+        // a new user. NewUser clears StatusMessage, so the outcome text is restored after it.
         NewUser(); // reset form
+        StatusMessage = message;
     }
 
     [RelayCommand]

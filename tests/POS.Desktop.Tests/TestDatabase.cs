@@ -66,4 +66,32 @@ public abstract class DbTest : IDisposable
         products.SaveProductCommand.Execute(null);
         return products.Products.First(p => p.Name == name);
     }
+
+    /// <summary>
+    /// Puts the products in the cart and pays in cash; returns the saved invoice.
+    /// </summary>
+    protected static Invoice Sell(PosViewModel pos, params Product[] products)
+    {
+        foreach (var product in products) pos.AddToCartCommand.Execute(product);
+        Invoice? sold = null;
+        Action<Invoice> done = invoice => sold = invoice;
+        pos.InvoiceCompleted += done;
+        pos.QuickCashCheckoutCommand.Execute(null);
+        pos.InvoiceCompleted -= done;
+        return sold!;
+    }
+
+    /// <summary>
+    /// Saves a purchase order of one product from the first active supplier.
+    /// </summary>
+    protected static void Buy(User user, Product product, decimal quantity, decimal unitCost, decimal paidNow = 0m)
+    {
+        var order = new PurchaseOrderViewModel(user);
+        order.SelectedSupplier = order.Suppliers.First();
+        order.AddProductCommand.Execute(product);
+        order.Lines[0].Quantity = quantity;
+        order.Lines[0].UnitCost = unitCost;
+        order.PaidNowAmount = paidNow;
+        order.SaveCommand.Execute(null);
+    }
 }
