@@ -73,9 +73,12 @@ public class SaleTests : DbTest
     /// A at 10.000 ×2 with 10% off the line, B at 5.000, and 2.300 off the invoice: the invoice
     /// discount is shared 1.8 / 0.5 by line net (18 / 5), tax is 16% of 20.7.
     /// </summary>
-    private static PosViewModel CartWithDiscounts(User user, CashSession session)
+    private static PosViewModel CartWithDiscounts()
     {
-        var pos = new PosViewModel(user, session);
+        var user = SignIn();
+        AddProduct("A", 10m, 5m);
+        AddProduct("B", 5m, 5m);
+        var pos = new PosViewModel(user, OpenShift(user));
         var a = pos.Products.Single(p => p.Name == "A");
         pos.AddToCartCommand.Execute(a);
         pos.AddToCartCommand.Execute(a);
@@ -91,11 +94,7 @@ public class SaleTests : DbTest
     [Fact]
     public void CheckoutWithSplitPaymentSavesNumberedInvoiceAndLowersStock()
     {
-        var user = SignIn();
-        var session = OpenShift(user);
-        AddProduct("A", 10m, 5m);
-        AddProduct("B", 5m, 5m);
-        var pos = CartWithDiscounts(user, session);
+        var pos = CartWithDiscounts();
 
         Assert.Equal(25m, pos.SubTotal);
         Assert.Equal(2.3m, pos.InvoiceDiscountAmount);
@@ -137,11 +136,7 @@ public class SaleTests : DbTest
     [Fact]
     public void QuickCashCheckoutPaysInCashAndTakesTheNextNumbers()
     {
-        var user = SignIn();
-        var session = OpenShift(user);
-        AddProduct("A", 10m, 5m);
-        AddProduct("B", 5m, 5m);
-        var pos = CartWithDiscounts(user, session);
+        var pos = CartWithDiscounts();
         pos.QuickCashCheckoutCommand.Execute(null);
         pos.AddToCartCommand.Execute(pos.Products.Single(p => p.Name == "B"));
         pos.CartItems[0].Quantity = 2m; // edited in the cart's grid
