@@ -56,8 +56,9 @@ public partial class BarcodeLabelsWindow : Window
     }
 
     /// <summary>
-    /// All labels sit in one WrapPanel inside one BlockUIContainer. The inner width is the
-    /// printable width minus 40, which is the 20 page padding on each side.
+    /// Each row of labels is a WrapPanel in its own BlockUIContainer, so the document breaks
+    /// pages between rows. The inner width is the printable width minus 40, which is the 20 page
+    /// padding on each side.
     /// </summary>
     private static FlowDocument BuildLabelsDocument(Product product, int quantity, PrintDialog printDialog)
     {
@@ -73,18 +74,23 @@ public partial class BarcodeLabelsWindow : Window
 
         // With 180-wide labels and a margin of 4 on each side, each label takes 188; at a
         // printable width of 816 the panel is 776 wide and holds 4 per row.
-        var wrapPanel = new WrapPanel
+        var perRow = Math.Max(1, (int)((printDialog.PrintableAreaWidth - 40) / 188));
+        for (var row = 0; row < quantity; row += perRow)
         {
-            Orientation = System.Windows.Controls.Orientation.Horizontal,
-            Width = printDialog.PrintableAreaWidth - 40
-        };
+            var wrapPanel = new WrapPanel
+            {
+                Orientation = System.Windows.Controls.Orientation.Horizontal,
+                Width = printDialog.PrintableAreaWidth - 40
+            };
 
-        for (var i = 0; i < quantity; i++)
-        {
-            wrapPanel.Children.Add(BuildSingleLabel(product));
+            for (var i = row; i < Math.Min(quantity, row + perRow); i++)
+            {
+                wrapPanel.Children.Add(BuildSingleLabel(product));
+            }
+
+            document.Blocks.Add(new BlockUIContainer(wrapPanel) { Margin = new Thickness(0) });
         }
 
-        document.Blocks.Add(new BlockUIContainer(wrapPanel));
         return document;
     }
 

@@ -28,6 +28,17 @@ public partial class MainWindow : Window
         var vm = new PosViewModel(currentUser, currentSession);
         vm.InvoiceCompleted += OnInvoiceCompleted;
         vm.PaymentRequested += OnPaymentRequested;
+        // The invoice-discount value box follows the view model after a sale, a hold, a resume or
+        // a checkout that strips discounts. Text that already reads as the view model's value is
+        // left as the cashier typed it.
+        vm.PropertyChanged += (_, e) =>
+        {
+            if (e.PropertyName == nameof(PosViewModel.InvoiceDiscountValue) &&
+                (decimal.TryParse(InvoiceDiscountValueTextBox.Text, out var typed) ? typed : 0m) != vm.InvoiceDiscountValue)
+            {
+                InvoiceDiscountValueTextBox.Text = vm.InvoiceDiscountValue == 0 ? string.Empty : vm.InvoiceDiscountValue.ToString();
+            }
+        };
         DataContext = vm;
         VersionText.Text = "الإصدار 1.1.0";
         DeveloperInfoText.Text = DeveloperAttributionLine;

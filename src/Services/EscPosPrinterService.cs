@@ -41,7 +41,8 @@ namespace POS.Desktop.Services
         {
             var paginator = ((IDocumentPaginatorSource)document).DocumentPaginator;
             // At 96 DPI one WPF unit is one dot, so the page is 384 dots wide. Only page 0 is
-            // printed, so content past 5000 units is dropped.
+            // printed, so content past 5000 units is dropped; the blank rows below the content are
+            // cut off in BuildEscPosImageCommand.
             paginator.PageSize = new Size(widthDots, 5000);
             var page = paginator.GetPage(0);
 
@@ -61,6 +62,9 @@ namespace POS.Desktop.Services
             var pixelData = new byte[width * height * 4];
             // Pbgra32 rows hold four bytes per pixel in B, G, R, A order.
             bitmap.CopyPixels(pixelData, width * 4, 0);
+            // The raster ends at the last row that prints a dot, not at the foot of the page.
+            while (height > 0 && !RowHasDots(pixelData, width, height - 1))
+                height--;
 
             using var ms = new MemoryStream();
 
@@ -105,6 +109,18 @@ namespace POS.Desktop.Services
             ms.WriteByte(0x1D); ms.WriteByte(0x56); ms.WriteByte(0x00);
 
             return ms.ToArray();
+        }
+
+        private static bool RowHasDots(byte[] pixelData, int width, int y)
+        {
+            for (int x = 0; x < width; x++)
+            {
+                int idx = (y * width + x) * 4;
+                // The same luminance test as the raster loop.
+                if ((pixelData[idx] + pixelData[idx + 1] + pixelData[idx + 2]) / 3 < 128)
+                    return true;
+            }
+            return false;
         }
     }
 }

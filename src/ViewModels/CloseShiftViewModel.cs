@@ -56,6 +56,7 @@ public partial class CloseShiftViewModel : ObservableObject
         _db.Database.Migrate();
         OpeningBalance = session.OpeningBalance;
 
+        // Voided sales are left out: their cash went back out of this drawer.
         // Sum over a nullable projection yields null when no cash payments match;
         // GetValueOrDefault turns that into 0, so a shift with no cash sales expects just the
         // opening balance.
@@ -63,6 +64,7 @@ public partial class CloseShiftViewModel : ObservableObject
             .Include(p => p.Invoice)
             .Include(p => p.PaymentMethod)
             .Where(p => p.Invoice.CashSessionId == _sessionId 
+                     && p.Invoice.Status != InvoiceStatus.Voided
                      && p.PaymentMethod.Name == "Cash")
             .Sum(p => p.Amount)
             .GetValueOrDefault();

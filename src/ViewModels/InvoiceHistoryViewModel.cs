@@ -78,7 +78,8 @@ public partial class InvoiceHistoryViewModel : ObservableObject
         // For example, ToDate 10 May gives CreatedAt < 11 May 00:00.
         var to = (ToDate ?? DateTime.Today).Date.AddDays(1);
 
-        var query = _db.Invoices
+        // Read untracked, so a status changed by another screen, such as a refund, is seen.
+        var query = _db.Invoices.AsNoTracking()
             .Include(i => i.Items)
             .Include(i => i.User)
             .Include(i => i.Customer)

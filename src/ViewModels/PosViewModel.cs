@@ -104,7 +104,8 @@ public partial class PosViewModel : ObservableObject
 
     public void LoadProducts()
     {
-        _allProducts = _db.Products
+        // Read untracked, so names, prices and barcodes saved by other screens are seen.
+        _allProducts = _db.Products.AsNoTracking()
             .Where(p => p.IsActive && !p.IsDeleted)
             .ToList();
 
@@ -395,18 +396,14 @@ public partial class PosViewModel : ObservableObject
             CartItems.Add(cartLine);
         }
 
-        if (heldInvoice.CustomerId is not null)
-        {
-            SelectedCustomer = _db.Customers.FirstOrDefault(c => c.Id == heldInvoice.CustomerId);
-        }
+        // The resumed sale carries exactly its own customer and discount; those of a dropped cart
+        // are cleared.
+        SelectedCustomer = heldInvoice.CustomerId is null ? null : _db.Customers.FirstOrDefault(c => c.Id == heldInvoice.CustomerId);
 
         decimal itemLevelDiscountsTotal = heldInvoice.Items.Sum(i => i.DiscountAmount);
         decimal invLevelDiscount = heldInvoice.DiscountAmount - itemLevelDiscountsTotal;
-        if (invLevelDiscount > 0)
-        {
-            InvoiceDiscountType = DiscountKind.Fixed;
-            InvoiceDiscountValue = invLevelDiscount;
-        }
+        InvoiceDiscountType = invLevelDiscount > 0 ? DiscountKind.Fixed : DiscountKind.None;
+        InvoiceDiscountValue = invLevelDiscount > 0 ? invLevelDiscount : 0;
 
         // The row is loaded again through _db with its items, so the removal works on entities
         // this context tracks. Items are removed before their invoice. The held invoice is gone
@@ -618,6 +615,8 @@ public partial class PosViewModel : ObservableObject
             {
                 InvoiceId = invoice.Id,
                 PaymentMethodId = p.Method.Id,
+                // The method is taken through _db, so the receipt can name it.
+                PaymentMethod = _db.PaymentMethods.Find(p.Method.Id),
                 Amount = p.Method.Name == "Cash" && p.Amount > TotalAmount ? TotalAmount : p.Amount,
             };
             _db.Payments.Add(paymentRecord);
@@ -625,6 +624,9 @@ public partial class PosViewModel : ObservableObject
 
         _db.SaveChanges();
         transaction.Commit();
+        // The sold invoice is handed to the receipt window, which may set its customer from
+        // another context; untracked here, that never reaches a later sale or hold.
+        _db.ChangeTracker.Clear();
 
         StatusMessage = $"تم حفظ الفاتورة رقم {invoice.InvoiceNumber} بنجاح";
         InvoiceCompleted?.Invoke(invoice);

@@ -27,6 +27,7 @@ public partial class ProductsViewModel : ObservableObject
     [ObservableProperty] private decimal costPrice;
     [ObservableProperty] private decimal taxRate = 16m;
     [ObservableProperty] private decimal openingQuantity;
+    [ObservableProperty] private decimal reorderLevel;
     [ObservableProperty] private DateTime? expiryDate;
     [ObservableProperty] private string? imagePath;
 
@@ -80,6 +81,9 @@ public partial class ProductsViewModel : ObservableObject
     public void LoadProducts()
     {
         Products.Clear();
+        // Tracked products are let go first, so values saved by another context, such as an Excel
+        // import, are read again; the listed products stay tracked for ToggleActive.
+        _db.ChangeTracker.Clear();
         // Soft-deleted products are hidden and the newest come first. Inactive products still
         // appear so they can be switched back on.
         var items = _db.Products
@@ -106,6 +110,7 @@ public partial class ProductsViewModel : ObservableObject
         CostPrice = product.CostPrice;
         // A product with no stored tax rate is shown with the same 16% default as a new form.
         TaxRate = product.TaxRate ?? 16m;
+        ReorderLevel = product.ReorderLevel;
         ExpiryDate = product.ExpiryDate;
         ImagePath = product.ImagePath;
         // A category not in the loaded list leaves no selection, and saving then clears the
@@ -125,6 +130,7 @@ public partial class ProductsViewModel : ObservableObject
         CostPrice = 0m;
         TaxRate = 16m;
         OpeningQuantity = 0m;
+        ReorderLevel = 0m;
         ExpiryDate = null;
         ImagePath = null;
         SelectedCategory = null;
@@ -156,6 +162,7 @@ public partial class ProductsViewModel : ObservableObject
                 SalePrice = SalePrice,
                 CostPrice = CostPrice,
                 TaxRate = TaxRate,
+                ReorderLevel = ReorderLevel,
                 ExpiryDate = ExpiryDate,
                 ImagePath = ImagePath,
                 CategoryId = SelectedCategory?.Id,
@@ -184,6 +191,7 @@ public partial class ProductsViewModel : ObservableObject
             product.SalePrice = SalePrice;
             product.CostPrice = CostPrice;
             product.TaxRate = TaxRate;
+            product.ReorderLevel = ReorderLevel;
             product.ExpiryDate = ExpiryDate;
             product.ImagePath = ImagePath;
             product.CategoryId = SelectedCategory?.Id;

@@ -119,6 +119,9 @@ public partial class UsersViewModel : ObservableObject
             // editing an existing user
             var user = _db.Users.FirstOrDefault(u => u.Id == EditingUserId);
             if (user == null) { StatusMessage = "تعذّر إيجاد المستخدم"; return; }
+            // Checked before the tracked user is touched, so a refused edit changes nothing.
+            if (!string.IsNullOrWhiteSpace(Password) && Password.Length < 4)
+            { StatusMessage = "كلمة المرور الجديدة قصيرة (4 أحرف على الأقل)"; return; }
 
             user.FullName = FullName.Trim();
             user.Username = Username.Trim();
@@ -126,8 +129,6 @@ public partial class UsersViewModel : ObservableObject
             // A blank password on edit keeps the existing hash.
             if (!string.IsNullOrWhiteSpace(Password))
             {
-                if (Password.Length < 4)
-                { StatusMessage = "كلمة المرور الجديدة قصيرة (4 أحرف على الأقل)"; return; }
                 user.PasswordHash = PasswordHasher.Hash(Password);
             }
             user.UpdatedAt = DateTime.Now;

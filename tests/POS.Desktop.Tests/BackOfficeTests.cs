@@ -32,18 +32,28 @@ public class BackOfficeTests : DbTest
         pos.HoldSaleCommand.Execute(null);
         pos.AddToCartCommand.Execute(tea);
         pos.HoldSaleCommand.Execute(null);
+        pos.AddToCartCommand.Execute(tea);
+        pos.AddToCartCommand.Execute(tea);
+        pos.AddToCartCommand.Execute(tea);
+        pos.HoldSaleCommand.Execute(null);
         Assert.Empty(pos.CartItems);
 
         var held = new HeldSalesViewModel();
-        Assert.Equal(2, held.HeldSales.Count);
+        Assert.Equal(3, held.HeldSales.Count);
         held.ResumeCommand.Execute(held.HeldSales.Single(i => i.CustomerId != null));
         pos.ResumeHeldSale(held.SelectedForResume!);
-        held.DeleteCommand.Execute(held.HeldSales.Single(i => i.CustomerId == null));
+        held.DeleteCommand.Execute(held.HeldSales.Single(i => i.Items.Single().Quantity == 3m));
 
         var line = Assert.Single(pos.CartItems);
         Assert.Equal((2m, 1m, 0.5m), (line.Quantity, line.DiscountAmount, pos.InvoiceDiscountAmount));
         Assert.Equal(2.9m, pos.TotalAmount);
         Assert.Equal("سامي", pos.SelectedCustomer!.Name);
+
+        // The plain held sale resumed over the dropped cart keeps neither its customer nor its
+        // discount.
+        pos.ResumeHeldSale(held.HeldSales.Single(i => i.CustomerId == null));
+        Assert.Equal((null, DiscountKind.None, 0m), (pos.SelectedCustomer, pos.InvoiceDiscountType, pos.InvoiceDiscountValue));
+        Assert.Equal(2.32m, pos.TotalAmount);
         using var db = new AppDbContext();
         Assert.Empty(db.Invoices);
         Assert.Empty(db.InvoiceItems);
@@ -76,8 +86,15 @@ public class BackOfficeTests : DbTest
         select.SearchText = "1234";
         var pos = new PosViewModel(user, OpenShift(user)) { SelectedCustomer = Assert.Single(select.Customers) };
         var sale = Sell(pos, tea);
+        // As ReceiptWindow does: the customer is loaded by its own context onto the sold invoice.
+        using (var receiptDb = new AppDbContext())
+            sale.Customer ??= receiptDb.Customers.AsNoTracking().First(c => c.Id == sale.CustomerId);
+        Sell(pos, tea);
+        pos.AddToCartCommand.Execute(tea);
+        pos.HoldSaleCommand.Execute(null);
 
         using var db = new AppDbContext();
+        Assert.Equal(3, db.Invoices.Count());
         Assert.Equal("سامي علي", db.Invoices.Include(i => i.Customer).Single(i => i.Id == sale.Id).Customer!.Name);
         Assert.False(db.Customers.Single(c => c.Name == "ليلى").IsActive);
     }
@@ -108,9 +125,13 @@ public class BackOfficeTests : DbTest
 
         var pos = new PosViewModel(user, OpenShift(user)) { SearchText = "مانجا" };
         Assert.Equal(1.75m, Assert.Single(pos.Products).SalePrice);
+        vm.EditProductCommand.Execute(vm.Products.Single());
+        vm.SalePrice = 2m;
+        vm.SaveProductCommand.Execute(null);
+        pos.LoadProducts(); // as MainWindow does when the products window closes
         pos.SearchText = "2000000000015";
         pos.SearchEnterCommand.Execute(null);
-        Assert.Equal("عصير مانجا", Assert.Single(pos.CartItems).ProductName);
+        Assert.Equal(("عصير مانجا", 2m), (Assert.Single(pos.CartItems).ProductName, pos.CartItems[0].UnitPrice));
 
         vm.ToggleActiveCommand.Execute(vm.Products.Single());
         pos.LoadProducts();
@@ -137,6 +158,11 @@ public class BackOfficeTests : DbTest
         users.Password = "1234";
         users.SaveUserCommand.Execute(null);
         Assert.Equal("تمت إضافة \"سارة\" بنجاح", users.StatusMessage);
+        users.EditUserCommand.Execute(users.Users.Single(u => u.Username == "sara"));
+        (users.FullName, users.Username, users.Password) = ("سارة أحمد", "sara2", "12");
+        users.SaveUserCommand.Execute(null);
+        Assert.Equal("كلمة المرور الجديدة قصيرة (4 أحرف على الأقل)", users.StatusMessage);
+        Assert.Equal("سارة", users.Users.Single(u => u.Username == "sara").FullName);
         users.ToggleActiveCommand.Execute(users.Users.Single(u => u.Username == "admin"));
         Assert.Equal("ما تقدر تعطّل حسابك الحالي وأنت مسجّل دخول فيه", users.StatusMessage);
 

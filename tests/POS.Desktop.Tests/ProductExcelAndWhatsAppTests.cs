@@ -4,6 +4,7 @@ using Microsoft.EntityFrameworkCore;
 using POS.Desktop.Data;
 using POS.Desktop.Models;
 using POS.Desktop.Services;
+using POS.Desktop.ViewModels;
 using Xunit;
 
 namespace POS.Desktop.Tests;
@@ -53,6 +54,8 @@ public class ProductExcelAndWhatsAppTests : DbTest
     [Fact]
     public void Import_skips_and_reports_rows_without_name_or_with_zero_price()
     {
+        AddProduct("لبن", 1m, quantity: 4m);
+        var grid = new ProductsViewModel();
         var file = TempFile();
         using (var wb = new XLWorkbook())
         {
@@ -67,12 +70,14 @@ public class ProductExcelAndWhatsAppTests : DbTest
         using var db = MigratedDb();
         var result = ProductExcelService.Import(file, db);
 
-        Assert.Equal(1, result.AddedCount);
+        Assert.Equal((0, 1), (result.AddedCount, result.UpdatedCount));
         Assert.Equal(2, result.Errors.Count);
         Assert.StartsWith("السطر 2", result.Errors[0]);
         Assert.StartsWith("السطر 3", result.Errors[1]);
         var product = db.Products.Include(p => p.Category).Include(p => p.Inventory).Single();
-        Assert.Equal(("لبن", "ألبان", 5m), (product.Name, product.Category!.Name, product.Inventory!.QuantityOnHand));
+        Assert.Equal(("لبن", "ألبان", 4m), (product.Name, product.Category!.Name, product.Inventory!.QuantityOnHand));
+        grid.LoadProducts(); // as ProductsWindow does after an import
+        Assert.Equal(2m, grid.Products.Single().SalePrice);
         File.Delete(file);
     }
 

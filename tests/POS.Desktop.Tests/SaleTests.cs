@@ -117,9 +117,12 @@ public class SaleTests : DbTest
             Assert.True(payment.IsConfirmed);
             pos.FinalizeSale(payment.Entries.Where(e => e.Amount > 0).ToList());
         };
+        Invoice? receipt = null;
+        pos.InvoiceCompleted += invoice => receipt = invoice;
         pos.CheckoutCommand.Execute(null);
 
         Assert.Empty(pos.CartItems);
+        Assert.Equal(new[] { "Cash", "Card" }, receipt!.Payments.Select(p => p.PaymentMethod?.Name));
         using var db = new AppDbContext();
         var invoice = db.Invoices.Include(i => i.Items).Include(i => i.Payments).Single();
         Assert.Equal($"INV-{DateTime.Now.Year}-00001", invoice.InvoiceNumber);

@@ -13,7 +13,8 @@ public class SalesHistoryTests : DbTest
     {
         var user = SignIn();
         var tea = AddProduct("شاي", 2m, 5m);
-        var pos = new PosViewModel(user, OpenShift(user));
+        var session = OpenShift(user, 50m);
+        var pos = new PosViewModel(user, session);
         Sell(pos, tea);
         var sale = Sell(pos, tea, tea);
         var vm = new InvoiceHistoryViewModel(user) { FromDate = DateTime.Today, ToDate = DateTime.Today };
@@ -27,6 +28,7 @@ public class SalesHistoryTests : DbTest
         vm.VoidReason = "خطأ بالطلب";
         vm.VoidInvoiceCommand.Execute(null);
         Assert.StartsWith("تم إلغاء الفاتورة رقم", vm.StatusMessage);
+        Assert.Equal(52.32m, new CloseShiftViewModel(session).ExpectedCash);
 
         using var db = new AppDbContext();
         Assert.Equal(InvoiceStatus.Voided, db.Invoices.Single(i => i.Id == sale.Id).Status);
@@ -53,6 +55,10 @@ public class SalesHistoryTests : DbTest
         Assert.Equal(2.32m, vm.TotalRefundAmount);
         vm.ConfirmRefundCommand.Execute(null);
         Assert.True(vm.IsCompleted);
+        history.SearchInvoicesCommand.Execute(null); // as InvoiceHistoryWindow does after the refund
+        history.SelectedInvoice = history.Invoices.Single(i => i.Id == sale.Id);
+        Assert.Equal(InvoiceStatus.Refunded, history.SelectedInvoice.Status);
+        Assert.False(history.CanRefundSelectedInvoice);
 
         using var db = new AppDbContext();
         var refund = db.Invoices.Include(i => i.Items).Single(i => i.OriginalInvoiceId == sale.Id);
@@ -79,8 +85,10 @@ public class SalesHistoryTests : DbTest
         using (var db = new AppDbContext())
         {
             db.Invoices.Where(i => i.Id == old.Id).ExecuteUpdate(s => s.SetProperty(i => i.CreatedAt, DateTime.Today.AddDays(-1)));
-            db.Products.Where(p => p.Id == tea.Id).ExecuteUpdate(s => s.SetProperty(p => p.ReorderLevel, 5m));
         }
+        products.EditProductCommand.Execute(products.Products.Single(p => p.Id == tea.Id));
+        products.ReorderLevel = 5m;
+        products.SaveProductCommand.Execute(null);
         Sell(pos, tea, tea);
 
         var vm = new DashboardViewModel();
