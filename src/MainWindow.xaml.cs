@@ -34,7 +34,7 @@ public partial class MainWindow : Window
         vm.PropertyChanged += (_, e) =>
         {
             if (e.PropertyName == nameof(PosViewModel.InvoiceDiscountValue) &&
-                (decimal.TryParse(InvoiceDiscountValueTextBox.Text, out var typed) ? typed : 0m) != vm.InvoiceDiscountValue)
+                DiscountValueOf(InvoiceDiscountValueTextBox.Text) != vm.InvoiceDiscountValue)
             {
                 InvoiceDiscountValueTextBox.Text = vm.InvoiceDiscountValue == 0 ? string.Empty : vm.InvoiceDiscountValue.ToString();
             }
@@ -278,9 +278,11 @@ public partial class MainWindow : Window
             return;
         }
 
-        // Unparseable or empty text counts as a zero discount, e.g. "5x" gives 0.
-        vm.InvoiceDiscountValue = decimal.TryParse(tb.Text, out var d) ? d : 0m;
+        vm.InvoiceDiscountValue = DiscountValueOf(tb.Text);
     }
+
+    // Unparseable or empty text counts as a zero discount, e.g. "5x" gives 0.
+    private static decimal DiscountValueOf(string text) => decimal.TryParse(text, out var d) ? d : 0m;
 
     private void ManageProductsButton_Click(object sender, RoutedEventArgs e)
     {

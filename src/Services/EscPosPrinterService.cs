@@ -90,13 +90,7 @@ namespace POS.Desktop.Services
                         int x = xByte * 8 + bit;
                         // Bits past the real width stay 0 and print as blank.
                         if (x >= width) break;
-                        int idx = (y * width + x) * 4;
-                        byte blue = pixelData[idx];
-                        byte green = pixelData[idx + 1];
-                        byte red = pixelData[idx + 2];
-                        // Luminance; dark pixels (text, lines) become printed dots.
-                        int luminance = (red + green + blue) / 3;
-                        if (luminance < 128)
+                        if (IsDark(pixelData, (y * width + x) * 4))
                             b |= (byte)(0x80 >> bit);
                     }
                     ms.WriteByte(b);
@@ -115,12 +109,20 @@ namespace POS.Desktop.Services
         {
             for (int x = 0; x < width; x++)
             {
-                int idx = (y * width + x) * 4;
-                // The same luminance test as the raster loop.
-                if ((pixelData[idx] + pixelData[idx + 1] + pixelData[idx + 2]) / 3 < 128)
+                if (IsDark(pixelData, (y * width + x) * 4))
                     return true;
             }
             return false;
+        }
+
+        private static bool IsDark(byte[] pixelData, int idx)
+        {
+            byte blue = pixelData[idx];
+            byte green = pixelData[idx + 1];
+            byte red = pixelData[idx + 2];
+            // Luminance; dark pixels (text, lines) become printed dots.
+            int luminance = (red + green + blue) / 3;
+            return luminance < 128;
         }
     }
 }
