@@ -120,8 +120,10 @@ namespace POS.Desktop.Services
             byte blue = pixelData[idx];
             byte green = pixelData[idx + 1];
             byte red = pixelData[idx + 2];
-            // Luminance; dark pixels (text, lines) become printed dots.
-            int luminance = (red + green + blue) / 3;
+            byte alpha = pixelData[idx + 3];
+            // Luminance over white paper: colours are premultiplied, so a transparent pixel (all
+            // zero) reads as white. Dark pixels (text, lines) become printed dots.
+            int luminance = (red + green + blue) / 3 + 255 - alpha;
             return luminance < 128;
         }
     }
