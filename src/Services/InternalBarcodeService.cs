@@ -16,7 +16,7 @@ namespace POS.Desktop.Services
         public static string GenerateNext(AppDbContext db)
         {
             // Only consider valid 13-char internal barcodes; legacy short barcodes (<13 chars) are ignored.
-            var twelveDigits = db.Products
+            var nextSequence = db.Products
                 .Where(p => p.Barcode != null && p.Barcode.StartsWith(InternalPrefix) && p.Barcode.Length == 13)
                 .Select(p => p.Barcode)
                 .ToList()
@@ -24,7 +24,7 @@ namespace POS.Desktop.Services
                 .DefaultIfEmpty(0L)
                 .Max() + 1;
 
-            string twelveDigitBase = InternalPrefix + twelveDigits.ToString().PadLeft(10, '0');
+            string twelveDigitBase = InternalPrefix + nextSequence.ToString().PadLeft(10, '0');
             int checkDigit = CalculateEan13CheckDigit(twelveDigitBase);
             return twelveDigitBase + checkDigit;
         }

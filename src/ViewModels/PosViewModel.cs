@@ -186,7 +186,7 @@ public partial class PosViewModel : ObservableObject
 
     private void SeedSampleProductsIfEmpty()
     {
-        const decimal saudiVatRate = 16m;
+        const decimal salesTaxRate = 16m;
 
         // Seeding runs only when the table holds no products at all, inactive or deleted ones
         // included.
@@ -196,10 +196,10 @@ public partial class PosViewModel : ObservableObject
 
         var samples = new[]
         {
-            new Product { Name = "قهوة عربية", SalePrice = 12m, CostPrice = 6m, UnitId = defaultUnit?.Id, TaxRate = saudiVatRate },
-            new Product { Name = "شاي أحمر", SalePrice = 8m, CostPrice = 3m, UnitId = defaultUnit?.Id, TaxRate = saudiVatRate },
-            new Product { Name = "كيكة شوكولاتة", SalePrice = 18m, CostPrice = 9m, UnitId = defaultUnit?.Id, TaxRate = saudiVatRate },
-            new Product { Name = "عصير برتقال", SalePrice = 10m, CostPrice = 4m, UnitId = defaultUnit?.Id, TaxRate = saudiVatRate },
+            new Product { Name = "قهوة عربية", SalePrice = 12m, CostPrice = 6m, UnitId = defaultUnit?.Id, TaxRate = salesTaxRate },
+            new Product { Name = "شاي أحمر", SalePrice = 8m, CostPrice = 3m, UnitId = defaultUnit?.Id, TaxRate = salesTaxRate },
+            new Product { Name = "كيكة شوكولاتة", SalePrice = 18m, CostPrice = 9m, UnitId = defaultUnit?.Id, TaxRate = salesTaxRate },
+            new Product { Name = "عصير برتقال", SalePrice = 10m, CostPrice = 4m, UnitId = defaultUnit?.Id, TaxRate = salesTaxRate },
         };
         _db.Products.AddRange(samples);
         // Products are saved first so their ids exist for the inventory rows.
