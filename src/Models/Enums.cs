@@ -3,7 +3,6 @@ namespace POS.Desktop.Models;
 public enum InvoiceStatus
 {
     Completed,
-    Posted = Completed,
     OnHold,
     Voided,
     Refunded,
@@ -26,7 +25,6 @@ public enum EInvoiceQueueStatus
 public enum EInvoiceEnvironment
 {
     Simulation,
-    Sandbox = Simulation,
     Production,
 }
 
@@ -47,7 +45,6 @@ public enum SupplierPaymentStatus
 {
     Unpaid,
     PartiallyPaid,
-    Partial = PartiallyPaid,
     Paid,
 }
 

@@ -32,19 +32,19 @@ public partial class InvoiceHistoryViewModel : ObservableObject
     public bool NoSelectedInvoice => SelectedInvoice == null;
 
     /// <summary>
-    /// Voiding needs a posted invoice whose cash shift is still open. Refunding does not check the
+    /// Voiding needs a completed invoice whose cash shift is still open. Refunding does not check the
     /// shift, but excludes numbers starting with "RFD-".
     /// </summary>
     public bool CanVoidSelectedInvoice =>
         CanVoidInvoice &&
         SelectedInvoice != null &&
-        SelectedInvoice.Status == InvoiceStatus.Posted &&
+        SelectedInvoice.Status == InvoiceStatus.Completed &&
         SelectedInvoice.CashSession?.Status == CashSessionStatus.Open;
 
     public bool CanRefundSelectedInvoice =>
         CanVoidInvoice &&
         SelectedInvoice != null &&
-        SelectedInvoice.Status == InvoiceStatus.Posted &&
+        SelectedInvoice.Status == InvoiceStatus.Completed &&
         !SelectedInvoice.InvoiceNumber.StartsWith("RFD-");
 
     /// <summary>

@@ -138,7 +138,7 @@ namespace POS.Desktop.ViewModels
             // apply FIFO: pay oldest unpaid purchase order portions first
             decimal remaining = PaymentAmount;
             // Oldest unpaid orders are settled first, e.g. paying 300 against 200 and 250 due
-            // clears the first and leaves the second Partial with 100 paid.
+            // clears the first and leaves the second PartiallyPaid with 100 paid.
             foreach (var order in _db.PurchaseOrders
                 .Where(o => o.SupplierId == SelectedSupplier.Id && o.PaymentStatus != SupplierPaymentStatus.Paid)
                 .OrderBy(o => o.CreatedAt)
@@ -151,7 +151,7 @@ namespace POS.Desktop.ViewModels
                 order.PaidAmount += applied;
                 order.PaymentStatus = order.PaidAmount >= order.TotalAmount
                     ? SupplierPaymentStatus.Paid
-                    : SupplierPaymentStatus.Partial;
+                    : SupplierPaymentStatus.PartiallyPaid;
                 remaining -= applied;
             }
 

@@ -86,7 +86,7 @@ public partial class TaxSettingsViewModel : ObservableObject
         _settings.IncomeSourceSequence = string.IsNullOrWhiteSpace(IncomeSourceSequence) ? null : IncomeSourceSequence.Trim();
 
         _settings.EInvoicingEnabled = EInvoicingEnabled;
-        _settings.EInvoiceEnvironment = IsProductionEnvironment ? EInvoiceEnvironment.Production : EInvoiceEnvironment.Sandbox;
+        _settings.EInvoiceEnvironment = IsProductionEnvironment ? EInvoiceEnvironment.Production : EInvoiceEnvironment.Simulation;
         _settings.EInvoiceClientId = string.IsNullOrWhiteSpace(EInvoiceClientId) ? null : EInvoiceClientId.Trim();
         _settings.EInvoiceApiBaseUrl = string.IsNullOrWhiteSpace(EInvoiceApiBaseUrl) ? null : EInvoiceApiBaseUrl.Trim();
         // A blank input keeps the stored secret. This screen cannot clear it.

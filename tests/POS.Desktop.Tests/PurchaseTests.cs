@@ -30,7 +30,7 @@ public class PurchaseTests : DbTest
 
         using var db = new AppDbContext();
         var order = db.PurchaseOrders.Include(o => o.Items).Single();
-        Assert.Equal((12m, 5m, SupplierPaymentStatus.Partial, 10m), (order.TotalAmount, order.PaidAmount, order.PaymentStatus, order.Items.Single().Quantity));
+        Assert.Equal((12m, 5m, SupplierPaymentStatus.PartiallyPaid, 10m), (order.TotalAmount, order.PaidAmount, order.PaymentStatus, order.Items.Single().Quantity));
         var product = db.Products.Include(p => p.Inventory).Single();
         Assert.Equal((1.2m, 15m), (product.CostPrice, product.Inventory!.QuantityOnHand));
         var history = new PurchaseOrderHistoryViewModel();
@@ -78,7 +78,7 @@ public class PurchaseTests : DbTest
 
         Assert.Equal((25m, 20m), (vm.StatementRows.Last().Credit, vm.OutstandingBalance));
         using var db = new AppDbContext();
-        Assert.Equal(new[] { (20m, SupplierPaymentStatus.Paid), (10m, SupplierPaymentStatus.Partial) },
+        Assert.Equal(new[] { (20m, SupplierPaymentStatus.Paid), (10m, SupplierPaymentStatus.PartiallyPaid) },
             db.PurchaseOrders.OrderBy(o => o.CreatedAt).AsEnumerable().Select(o => (o.PaidAmount, o.PaymentStatus)));
     }
 }
