@@ -27,8 +27,8 @@ public partial class App : Application
 
         // توحيد الكلتشر على الصيغة الإنجليزية في كل التطبيق، عشان الأرقام تظهر بصيغة ثابتة
         // (فاصل عشري "." وفاصل آلاف ",") حتى لو جهاز الزبون إعداداته بالعربي
-        var invariantLike = (CultureInfo)new CultureInfo("en-US").Clone();
-        // The en-US clone is forced to "." and "," so prices parse and show the same way whatever
+        var invariantLike = new CultureInfo("en-US");
+        // The en-US culture is forced to "." and "," so prices parse and show the same way whatever
         // the machine's regional settings are.
         invariantLike.NumberFormat.NumberDecimalSeparator = ".";
         invariantLike.NumberFormat.NumberGroupSeparator = ",";
@@ -62,8 +62,7 @@ public partial class App : Application
         }
 
         var loginWindow = new LoginWindow();
-        var loginResult = loginWindow.ShowDialog();
-        if (loginResult != true || loginWindow.LoggedInUser is null)
+        if (loginWindow.ShowDialog() != true || loginWindow.LoggedInUser is null)
         {
             Shutdown();
             return;

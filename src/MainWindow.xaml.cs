@@ -180,8 +180,7 @@ public partial class MainWindow : Window
                 return;
             }
 
-            var storeName = settings.StoreName;
-            var doc = ReceiptService.CreateKitchenTicketDocument(invoice, storeName);
+            var doc = ReceiptService.CreateKitchenTicketDocument(invoice, settings.StoreName);
             // The print result is ignored; only thrown errors are caught.
             _ = EscPosPrinterService.PrintReceipt(doc, settings.KitchenPrinterName);
         }
@@ -202,9 +201,7 @@ public partial class MainWindow : Window
             if (settings?.AutoPrintThermalOnSale == true &&
                 !string.IsNullOrWhiteSpace(settings.ThermalPrinterName))
             {
-                var storeName = settings.StoreName;
-                var showTax = settings.ShowTaxOnReceipt;
-                var doc = ReceiptService.CreateThermalDocument(invoice, cashierName, storeName, showTax);
+                var doc = ReceiptService.CreateThermalDocument(invoice, cashierName, settings.StoreName, settings.ShowTaxOnReceipt);
                 return EscPosPrinterService.PrintReceipt(doc, settings.ThermalPrinterName);
             }
         }

@@ -36,7 +36,7 @@ namespace POS.Desktop.Services
 
         private static void CleanupOldLogs()
         {
-            string[] logFiles = System.IO.Directory.GetFiles(AppDataPaths.LogsFolder, "error_*.txt");
+            string[] logFiles = Directory.GetFiles(AppDataPaths.LogsFolder, "error_*.txt");
             // Keeps the newest 50. With 53 files, the three oldest are deleted.
             if (logFiles.Length <= 50) return; // Keep up to 50 logs
 

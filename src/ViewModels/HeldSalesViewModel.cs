@@ -1,5 +1,4 @@
 using System.Collections.ObjectModel;
-using System.Linq.Expressions;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Microsoft.EntityFrameworkCore;

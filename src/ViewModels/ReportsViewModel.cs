@@ -79,7 +79,6 @@ public partial class ReportsViewModel : ObservableObject
             .Where(ii => ii.Invoice.Status == InvoiceStatus.Completed
                          && ii.Invoice.CreatedAt >= from
                          && ii.Invoice.CreatedAt < to)
-            .AsEnumerable()
             .ToList();
 
         foreach (var row in items

@@ -37,7 +37,7 @@ namespace POS.Desktop.ViewModels
                 .Include(s => s.User)
                 .Where(s => s.Status == CashSessionStatus.Closed);
 
-            // cashier-limit: a non-admin sees only their own closed shifts
+            // A non-admin sees only their own closed shifts
             if (!IsAdminView)
                 query = query.Where(s => s.UserId == _currentUser.Id);
 
